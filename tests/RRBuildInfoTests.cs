@@ -60,6 +60,46 @@ public class RRBuildInfoTests
     }
 
     [Fact]
+    public void NamedRoundTripWritesEachFieldUnderItsName()
+    {
+        Configured(new[] { "Boot", "Level1" }).Unity_NamedSerialize(0);
+        string text = SerializedNamedStateWriter.Instance.TakeText();
+        SerializedNamedStateReader.Instance.SetText(text);
+        RRBuildInfo copy = new RRBuildInfo();
+        copy.Unity_NamedDeserialize(0);
+
+        Assert.Equal("yearOfBuild: 2026\nmonthOfBuild: 3\ndayOfBuild: 14\nhourOfBuild: 15\nminuteOfBuild: 9\n" +
+            "debugBuild: True\nrunBuild: False\ncheatBuild: True\nadTestBuild: False\nsolutionBuild: True\n" +
+            "buildPackages: False\nrevision: 318\ngameVersion: 1.4.2\nisContentBuild: True\nscenes: 2\n- Boot\n- Level1\n", text);
+        Assert.Equal(Values(Configured(new[] { "Boot", "Level1" })), Values(copy));
+    }
+
+    [Fact]
+    public void GetInfoLoadsTheAssetOnceItExists()
+    {
+        string previous = Directory.GetCurrentDirectory();
+        string project = Directory.CreateTempSubdirectory().FullName;
+        Directory.SetCurrentDirectory(project);
+        try
+        {
+            Assert.Null(RRBuildInfo.GetInfo());
+
+            Configured(new[] { "Boot" }).Unity_NamedSerialize(0);
+            Directory.CreateDirectory("Assets/" + RRBuildInfo.SAVE_PATH);
+            File.WriteAllText("Assets/" + RRBuildInfo.SAVE_PATH + RRBuildInfo.SAVE_FILENAME + ".asset", SerializedNamedStateWriter.Instance.TakeText());
+
+            RRBuildInfo info = RRBuildInfo.GetInfo();
+            Assert.Equal(Values(Configured(new[] { "Boot" })), Values(info));
+            Assert.Same(info, RRBuildInfo.GetInfo());
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(previous);
+            Directory.Delete(project, true);
+        }
+    }
+
+    [Fact]
     public unsafe void NativeBridgeConfiguresReadsAndCopies()
     {
         string[] scenes = { "Boot", "Level1" };

@@ -99,9 +99,18 @@ namespace UnityEngine.Serialization
 
         private StringBuilder text = new StringBuilder();
 
+        /// <summary>
+        /// What a line starts with: the null-terminated ASCII name that the pointer points to, or
+        /// "-" for an unnamed element.
+        /// </summary>
+        internal static string LinePrefix(IntPtr name)
+        {
+            return (name == IntPtr.Zero ? "-" : Marshal.PtrToStringAnsi(name) + ":") + " ";
+        }
+
         private void WriteLine(object value, IntPtr name)
         {
-            text.Append(name == IntPtr.Zero ? "-" : Marshal.PtrToStringAnsi(name) + ":").Append(' ').Append(value).Append('\n');
+            text.Append(LinePrefix(name)).Append(value).Append('\n');
         }
 
         public void WriteInt32(int value, IntPtr name)
@@ -160,7 +169,7 @@ namespace UnityEngine.Serialization
         /// </summary>
         private string ReadLine(IntPtr name)
         {
-            string prefix = (name == IntPtr.Zero ? "-" : Marshal.PtrToStringAnsi(name) + ":") + " ";
+            string prefix = SerializedNamedStateWriter.LinePrefix(name);
             string line = lines.Count > 0 ? lines.Dequeue() : "";
             if (!line.StartsWith(prefix, StringComparison.Ordinal))
             {

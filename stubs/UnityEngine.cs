@@ -76,8 +76,8 @@ namespace UnityEngine.Internal
     /// </summary>
     public abstract class __n0b3ddcca6940037450863792
     {
-        public abstract object CreateInstance(UIntPtr argument0);
+        public abstract object CreateInstance(UIntPtr nativePointer);
 
-        public abstract unsafe object CreateInstanceAndInvokeDefaultConstructor(UIntPtr argument0, long* argument1);
+        public abstract unsafe object CreateInstanceAndInvokeDefaultConstructor(UIntPtr nativePointer, long* args);
     }
 }

@@ -54,7 +54,7 @@ namespace RR_BuildInfo
         {
         }
 
-        protected internal RRBuildInfo(UIntPtr y) : base(y)
+        protected internal RRBuildInfo(UIntPtr nativePointer) : base(nativePointer)
         {
         }
 

@@ -7,18 +7,18 @@ namespace UnityEngine.Internal.Types
     /// </summary>
     public sealed class RRBuildInfoType : UnityEngine.Internal.__n0b3ddcca6940037450863792
     {
-        public override object CreateInstance(UIntPtr argument0)
+        public override object CreateInstance(UIntPtr nativePointer)
         {
-            return new RR_BuildInfo.RRBuildInfo(argument0);
+            return new RR_BuildInfo.RRBuildInfo(nativePointer);
         }
 
         /// <summary>
         /// Uses the same pointer constructor, so the public parameterless constructor never runs
         /// here.
         /// </summary>
-        public override unsafe object CreateInstanceAndInvokeDefaultConstructor(UIntPtr argument0, long* argument1)
+        public override unsafe object CreateInstanceAndInvokeDefaultConstructor(UIntPtr nativePointer, long* args)
         {
-            return new RR_BuildInfo.RRBuildInfo(argument0);
+            return new RR_BuildInfo.RRBuildInfo(nativePointer);
         }
 
     }
